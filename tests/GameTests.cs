@@ -27,7 +27,7 @@ namespace ShadowMap.Tests
         {
             Task<StringWriter> run;
             using (Game1 game = new Game1()) {
-                run = Start(game, Play.Lines(Enumerable.Repeat("", 80).Append("Back").ToArray()));
+                run = Start(game, Play.Lines(Enumerable.Repeat("", 140).Append("Back").ToArray()));
                 // Back ends the run.
                 Assert.Same(run, await Task.WhenAny(run, Task.Delay(20000)));
             }
@@ -46,7 +46,7 @@ namespace ShadowMap.Tests
         {
             Game1 game = new Game1();
             Task<StringWriter> run = Start(game, "");
-            Assert.NotSame(run, await Task.WhenAny(run, Task.Delay(1500)));
+            Assert.NotSame(run, await Task.WhenAny(run, Task.Delay(2500)));
             game.Exit();
             Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
             // A second's frames went by: the counter shows them.

@@ -53,9 +53,16 @@ namespace ShadowMap.Tests
             Vector3 position = new Vector3(256, 512, 256);
 
             // Game1's axes: right X, up Z, look -Y; the view looks down its -Z.
-            Assert.InRange((Vector3.Transform(position + new Vector3(0, -100, 0), light.View) - new Vector3(0, 0, -100)).Length(), 0, 1e-3);
-            Assert.InRange((Vector3.Transform(position + new Vector3(0, 0, 10), light.View) - new Vector3(0, 10, 0)).Length(), 0, 1e-3);
-            Assert.InRange((Vector3.Transform(position + new Vector3(10, 0, 0), light.View) - new Vector3(10, 0, 0)).Length(), 0, 1e-3);
+            AssertNear(new Vector3(0, 0, -100), Vector3.Transform(position + new Vector3(0, -100, 0), light.View));
+            AssertNear(new Vector3(0, 10, 0), Vector3.Transform(position + new Vector3(0, 0, 10), light.View));
+            AssertNear(new Vector3(10, 0, 0), Vector3.Transform(position + new Vector3(10, 0, 0), light.View));
+        }
+
+        private static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.Equal(expected.X, actual.X, 1e-3);
+            Assert.Equal(expected.Y, actual.Y, 1e-3);
+            Assert.Equal(expected.Z, actual.Z, 1e-3);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Microsoft.Xna.Framework.Content
             foreach (string line in lines) {
                 string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 4 && words[0] == "mesh") {
-                    ModelMesh mesh = new ModelMesh(words[1]);
+                    ModelMesh mesh = new ModelMesh();
                     mesh.MeshParts.Add(new ModelMeshPart(int.Parse(words[2]), int.Parse(words[3])));
                     model.Meshes.Add(mesh);
                 } else if (words.Length == 3 && words[0] == "clip") {

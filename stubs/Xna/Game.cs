@@ -31,14 +31,9 @@ namespace Microsoft.Xna.Framework
 
     public class GameComponent : IGameComponent
     {
-        private Game game;
-
         public GameComponent(Game game)
         {
-            this.game = game;
         }
-
-        public Game Game { get { return this.game; } }
 
         public virtual void Initialize()
         {

@@ -75,11 +75,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class VertexStream
     {
-        public VertexBuffer VertexBuffer { get; private set; }
-
         public void SetSource(VertexBuffer vertexBuffer, int offsetInBytes, int vertexStride)
         {
-            this.VertexBuffer = vertexBuffer;
         }
     }
 
@@ -288,12 +285,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public VertexElement(short stream, short offset, VertexElementFormat elementFormat,
             VertexElementMethod elementMethod, VertexElementUsage elementUsage, byte usageIndex)
         {
-            this.Offset = offset;
-            this.VertexElementUsage = elementUsage;
         }
-
-        public short Offset { get; private set; }
-        public VertexElementUsage VertexElementUsage { get; private set; }
     }
 
     public class VertexDeclaration
@@ -373,13 +365,10 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private EffectTechnique technique;
 
-        internal EffectPass(EffectTechnique technique, string name)
+        internal EffectPass(EffectTechnique technique)
         {
             this.technique = technique;
-            this.Name = name;
         }
-
-        public string Name { get; private set; }
 
         public void Begin()
         {
@@ -433,7 +422,7 @@ namespace Microsoft.Xna.Framework.Graphics
             foreach (Match technique in Regex.Matches(source, @"technique\s+(\w+)\s*\{((?:[^{}]|\{[^{}]*\})*)\}")) {
                 EffectTechnique effectTechnique = new EffectTechnique(this, technique.Groups[1].Value);
                 foreach (Match pass in Regex.Matches(technique.Groups[2].Value, @"pass\s+(\w+)")) {
-                    effectTechnique.Passes.Add(new EffectPass(effectTechnique, pass.Groups[1].Value));
+                    effectTechnique.Passes.Add(new EffectPass(effectTechnique));
                 }
                 this.techniques.Add(effectTechnique);
             }
@@ -488,12 +477,6 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private ModelMeshPartCollection meshParts = new ModelMeshPartCollection();
 
-        internal ModelMesh(string name)
-        {
-            this.Name = name;
-        }
-
-        public string Name { get; private set; }
         public ModelMeshPartCollection MeshParts { get { return this.meshParts; } }
 
         /// <summary>

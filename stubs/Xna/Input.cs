@@ -45,7 +45,7 @@ namespace Microsoft.Xna.Framework.Input
 
         public static GamePadState GetState(PlayerIndex playerIndex)
         {
-            return playerIndex == PlayerIndex.One ? state : new GamePadState();
+            return state;
         }
 
         /// <summary>

@@ -8,10 +8,7 @@ namespace Microsoft.Xna.Framework
 {
     public enum PlayerIndex
     {
-        One,
-        Two,
-        Three,
-        Four
+        One
     }
 
     public static class MathHelper
@@ -34,11 +31,6 @@ namespace Microsoft.Xna.Framework
         }
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
-
-        public static Vector2 operator +(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.X + b.X, a.Y + b.Y);
-        }
     }
 
     public struct Vector3
@@ -63,8 +55,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
         public static Vector3 Up { get { return new Vector3(0, 1, 0); } }
 
-        public float Length() { return ToNumerics().Length(); }
-
         public static Vector3 Normalize(Vector3 v) { return From(N.Vector3.Normalize(v.ToNumerics())); }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return From(N.Vector3.Cross(a.ToNumerics(), b.ToNumerics())); }
         public static float Dot(Vector3 a, Vector3 b) { return N.Vector3.Dot(a.ToNumerics(), b.ToNumerics()); }
@@ -79,9 +69,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }
         public static Vector3 operator *(Vector3 a, float s) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
         public static Vector3 operator *(float s, Vector3 a) { return a * s; }
-        public static Vector3 operator /(Vector3 a, float s) { return new Vector3(a.X / s, a.Y / s, a.Z / s); }
-
-        public override string ToString() { return "{X:" + this.X + " Y:" + this.Y + " Z:" + this.Z + "}"; }
     }
 
     public struct Vector4
@@ -110,8 +97,6 @@ namespace Microsoft.Xna.Framework
             N.Vector4 v = N.Vector4.Transform(new N.Vector4(vector.X, vector.Y, vector.Z, vector.W), matrix.ToNumerics());
             return new Vector4(v.X, v.Y, v.Z, v.W);
         }
-
-        public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
     }
 
     public struct BoundingBox
