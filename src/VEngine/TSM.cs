@@ -52,8 +52,9 @@ namespace ShadowMap.VEngine
             float top = float.MaxValue;
             float bottom = float.MinValue;
             foreach (Vector2 p in corners) {
-                top = Math.Min(top, Along(p, nearCentre, u));
-                bottom = Math.Max(bottom, Along(p, nearCentre, u));
+                float along = Along(p, nearCentre, u);
+                top = Math.Min(top, along);
+                bottom = Math.Max(bottom, along);
             }
             float lambda = bottom - top;
 

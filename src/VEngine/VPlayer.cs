@@ -190,12 +190,9 @@ namespace ShadowMap.VEngine
             float yOffset, Matrix lightViewProjection, Texture2D shadowMap, Texture2D penumbraMap,
             Texture2D intensityMap, bool soft)
         {
-            this.ThirdPersonCharacter.RenderDepth = depth;
-            this.ThirdPersonCharacter.SetViewProjectionTrapezoidal(view, projection, trapezoidal);
             this.ThirdPersonCharacter.SetLightWorldViewProjection(World(yOffset) * lightViewProjection, shadowMap,
                 penumbraMap, intensityMap, soft);
-            this.ThirdPersonCharacter.Animator.World = World(yOffset);
-            this.ThirdPersonCharacter.Animator.Draw(gameTime);
+            Render(gameTime, view, projection, trapezoidal, depth, yOffset);
         }
     }
 }

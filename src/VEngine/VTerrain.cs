@@ -165,10 +165,9 @@ namespace ShadowMap.VEngine
         /// </summary>
         public static void UpdatePlayerCallback(object context, VPlayer player)
         {
-            VTerrain terrain = (VTerrain)context;
-            float ground = terrain.GetHeight(player.Position.X, player.Position.Z, true);
-            if (player.Position.Y + player.VolumeInfo.Min.Y < ground) {
-                player.Position.Y = ground - player.VolumeInfo.Min.Y;
+            float lowest = ((VTerrain)context).LowestY(player.Position, player.VolumeInfo);
+            if (player.Position.Y < lowest) {
+                player.Position.Y = lowest;
                 player.Velocity.Y = 0;
             }
         }
@@ -181,11 +180,15 @@ namespace ShadowMap.VEngine
         /// </summary>
         public static void UpdateCameraCallback(object context, VCamera camera)
         {
-            VTerrain terrain = (VTerrain)context;
-            float ground = terrain.GetHeight(camera.Position.X, camera.Position.Z, true);
-            if (camera.Position.Y + camera.VolumeInfo.Min.Y < ground) {
-                camera.Position.Y = ground - camera.VolumeInfo.Min.Y;
-            }
+            camera.Position.Y = Math.Max(camera.Position.Y, ((VTerrain)context).LowestY(camera.Position, camera.VolumeInfo));
+        }
+
+        /// <summary>
+        /// The lowest height at which a volume's bottom stays on the ground.
+        /// </summary>
+        private float LowestY(Vector3 position, BoundingBox volume)
+        {
+            return GetHeight(position.X, position.Z, true) - volume.Min.Y;
         }
     }
 }
