@@ -509,14 +509,16 @@ namespace ShadowMap
             if (loadAllContent) {
                 try {
                     // Build everything, including the terrain, trees and skybox.
-                    this.BuildObjects();
+                    if (!this.BuildObjects()) {
+                        throw new InvalidOperationException("The height map could not be loaded.");
+                    }
                     // Release unused resource(s)
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                     VertexDeclaration extraVertexElement = new VertexDeclaration(graphics.GraphicsDevice,
                         VVertex.VertexElements);
                 } catch (Exception e) {
-                    e.ToString();
+                    throw new InvalidOperationException("Building the scene failed.", e);
                 }
 
                 // Load the tree model
@@ -634,8 +636,10 @@ namespace ShadowMap
             // Rebuild render state
             this.SetupRenderState();
 
-            // Activate text
-            animText[numOfAnimText++] = TEXTPOOLIDX_SHADOW_TECHNIQUE;
+            // Activate text; a reload while it animates restarts it without listing it twice.
+            if (!textPool[TEXTPOOLIDX_SHADOW_TECHNIQUE].IsActive()) {
+                animText[numOfAnimText++] = TEXTPOOLIDX_SHADOW_TECHNIQUE;
+            }
             textPool[TEXTPOOLIDX_SHADOW_TECHNIQUE].ActivateAnimation();
         }
 
@@ -1003,7 +1007,7 @@ namespace ShadowMap
                     characters[i].SetViewProjectionTrapezoidal(player.Camera.GetViewMatrix(), player.Camera.GetProjMatrix(),
                         trapezoidal);
                     characters[i].SetLightWorldViewProjection(charWorldMatrix[i] * light0.View * light0.Projection,
-                        shadowMap, null, intensityMap, renderSceneMode == RenderSceneMode.RenderSoftShadow);
+                        shadowMap, penumbraMap[currentTexture], intensityMap, renderSceneMode == RenderSceneMode.RenderSoftShadow);
                     modelAnimator.World = charWorldMatrix[i];
                     modelAnimator.Draw(gameTime);
                 }

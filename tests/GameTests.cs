@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Microsoft.Xna.Framework.Graphics;
 using ShadowMap;
 using Xunit;
 
@@ -62,6 +64,10 @@ namespace ShadowMap.Tests
             string frame = play.Frames(1).Last();
             Assert.Equal(JsmFrame, Play.Techniques(frame));
             Assert.Equal(new[] { "Penumbra Map (Trapezoidal Space)", "JFA-L Soft Shadow Map (JSM)" }, Play.Texts(frame).Skip(5));
+            // The characters, drawn last, take the penumbra map just computed.
+            object penumbra = typeof(EffectParameter).GetProperty("Value", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(play.Field<Effect>("skinEffect").Parameters["PenumbraMap"]);
+            Assert.Same(play.Field<Texture2D[]>("penumbraMap")[play.Field<int>("currentTexture")], penumbra);
             // Held, it switches once.
             Assert.Equal(frame.Substring(frame.IndexOf(':')), play.Frames(3).Last().Substring(frame.IndexOf(':')));
 
