@@ -753,18 +753,18 @@ namespace ShadowMap
                 }
 
                 // Update moves for player
-                float r = input.ThumbSticks.Left.X;
-                float a = input.ThumbSticks.Left.Y;
-                if (r > 0) {
+                float lx = input.ThumbSticks.Left.X;
+                float ly = input.ThumbSticks.Left.Y;
+                if (lx > 0) {
                     force |= VPlayer.Direction.DirRight;
                 }
-                if (r < 0) {
+                if (lx < 0) {
                     force |= VPlayer.Direction.DirLeft;
                 }
-                if (a > 0) {
+                if (ly > 0) {
                     force |= VPlayer.Direction.DirForward;
                 }
-                if (a < 0) {
+                if (ly < 0) {
                     force |= VPlayer.Direction.DirBackward;
                 }
 
