@@ -286,7 +286,7 @@ namespace ShadowMap
                 Vector3.Transform(Vector3.UnitY, lightXform),
                 Vector3.Transform(Vector3.UnitZ, lightXform));
             // The aspect ratio is 1 for the square shadow target.
-            this.light0.ModifyLightProjection(60f, (float)shadowRenderTarget.Width / (float)shadowRenderTarget.Height, 10f, 700f);
+            this.light0.ModifyLightProjection(60f, (float)shadowRenderTarget.Width / shadowRenderTarget.Height, 10f, 700f);
             this.light0.ModifyLightProperty(1f, 50f);
 
             // Setup texture for skin effect
@@ -515,8 +515,6 @@ namespace ShadowMap
                     // Release unused resource(s)
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
-                    VertexDeclaration extraVertexElement = new VertexDeclaration(graphics.GraphicsDevice,
-                        VVertex.VertexElements);
                 } catch (Exception e) {
                     throw new InvalidOperationException("Building the scene failed.", e);
                 }
@@ -549,7 +547,7 @@ namespace ShadowMap
                 // INTENSITY_BUFFER_SIZE/2 (128, so R² = 16384) that lies beyond a chord at
                 // distance l from the centre. That is the circular segment area R²·acos(l/R) −
                 // l·√(R² − l²), divided by the disc area πR².
-                float radius_squared = (float)(INTENSITY_BUFFER_SIZE/2)*(float)(INTENSITY_BUFFER_SIZE/2);
+                float radius_squared = (float)(INTENSITY_BUFFER_SIZE/2)*(INTENSITY_BUFFER_SIZE/2);
                 for (int i = 0; i < INTENSITY_BUFFER_SIZE; i++) {
                     for (int j = 0; j < INTENSITY_BUFFER_SIZE; j++) {
                         float intensity = 0;
@@ -793,9 +791,8 @@ namespace ShadowMap
                 int j = animText[i];
                 if (textPool[j].Update(gameTime) == false) {
                     // Remove this animation
-                    int k = animText[i];
                     animText[i] = animText[numOfAnimText - 1];
-                    animText[numOfAnimText - 1] = k;
+                    animText[numOfAnimText - 1] = j;
                     i--;
                     numOfAnimText--;
                 }

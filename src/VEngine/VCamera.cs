@@ -39,7 +39,7 @@ namespace ShadowMap.VEngine
 
         private float AspectRatio
         {
-            get { return (float)this.viewport.Width / (float)this.viewport.Height; }
+            get { return (float)this.viewport.Width / this.viewport.Height; }
         }
 
         //-----------------------------------------------------------------------------
